@@ -127,6 +127,7 @@ public class MainLogic : MonoBehaviour
 	
 	public void WinGame()
 	{
+		m_bWon = true;
         SoundManager.GetInstance().PlaySound("applause", false);
 		
         // In a challenge, distance counts only from the challenge's starting point, e.g. a height
@@ -277,6 +278,10 @@ public class MainLogic : MonoBehaviour
             // term stops it while the tutorial is paused.
             RollingBackground.Speed = new Vector3(0, IncreasingYSpeed * Time.timeScale);
             CurrentHeight += IncreasingYSpeed * Time.timeScale;
+            if (PoopyScript.AnimationType == Poopy.Animation.Animate)
+                PoopyScript.Animate(RollingBackground.Speed.y);
+            if (!m_bWon && CurrentHeight > MaxHeight)
+                WinGame();
         }
     }
 
