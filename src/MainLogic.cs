@@ -78,18 +78,18 @@ public class MainLogic : MonoBehaviour
 		OverlayManager.GetInstance().SetVisible(!TutorialMode, "PurchaseOverlay");
 		
         bool showLeft = true;
+        // Reset is false only when returning from a paid continue, which keeps the height and
+        // score of the interrupted run; it is set back to true at once so the next start is a
+        // fresh one.
+        if (Reset)
+        {
+            CurrentHeight = ChallengeData == null ? 0 : ChallengeData.StartingPoint;
+            m_nScoreOnScreen = Score = 0;
+        }
+
+        Reset = true;
         if (ChallengeData != null)
         {
-			// Reset is false only when returning from a paid continue, which keeps the height and
-			// score of the interrupted run; it is set back to true at once so the next start is a
-			// fresh one.
-			if (Reset)
-			{
-            	CurrentHeight = ChallengeData.StartingPoint;
-            	m_nScoreOnScreen = Score = 0;
-			}
-			
-			Reset = true;
             PlayerPrefs.SetInt("LASTCOLOR", ChallengeData.BackgroundColor);
             Camera.main.backgroundColor = ConstantManager.BK_COLORS[ChallengeData.BackgroundColor];
             OverlayManager.GetInstance().SetVisible(ChallengeData.Index != 0, "PurchaseOverlay");
@@ -104,13 +104,9 @@ public class MainLogic : MonoBehaviour
             Camera.main.backgroundColor = ConstantManager.BK_COLORS[0];
         }
 
-        // This runs after the challenge block and overwrites the restored starting height and
-        // score with zero in every case.
         IncreasingYSpeed = STARTING_SPEED;
 
-        CurrentHeight = 0;
         ScoreText.text = ScoreTextShadow.text = string.Empty;
-        Score = 0;
         UserManager.NewGame = true;
         WaitingForPayment = false;
         ScoreText.renderer.sortingOrder = 210;

@@ -93,19 +93,19 @@ public class Poopy : MonoBehaviour
 
         if (SkinManager.HasVar("ANIMATION_SPEED"))
         {
-            s_fAnimationMultiplier = float.Parse(SkinManager.GetVar("ANIMATION_SPEED"));
+            s_fAnimationMultiplier = float.Parse(SkinManager.GetVar("ANIMATION_SPEED"), NumberStyles.Float, CultureInfo.InvariantCulture);
         }
 
         if (SkinManager.HasVar("JUMP_ANIMATION_SPEED"))
         {
-            s_fJumpAnimationMultiplier = float.Parse(SkinManager.GetVar("JUMP_ANIMATION_SPEED"));
+            s_fJumpAnimationMultiplier = float.Parse(SkinManager.GetVar("JUMP_ANIMATION_SPEED"), NumberStyles.Float, CultureInfo.InvariantCulture);
         }
 
         if (SkinManager.HasVar("DIE_ANIMATION_SPEED"))
         {
             string dieAnimationMultiplier = SkinManager.GetVar("DIE_ANIMATION_SPEED");
-            // Only this value is parsed with the invariant culture, so it always reads a dot as
-            // the decimal point whatever the device locale.
+            // Like the speeds above, this value is parsed with the invariant culture, so it always
+            // reads a dot as the decimal point whatever the device locale.
             m_fDieAnimationMultiplier = float.Parse(dieAnimationMultiplier,
                 NumberStyles.Float,
                 CultureInfo.InvariantCulture);
@@ -355,6 +355,7 @@ public class Poopy : MonoBehaviour
             Handheld.Vibrate();
             PhysicalPoopy.isKinematic = true;
             MainLogic.StartMoving = false;
+            m_fDieTimer = m_fFallDuration;
             LoseGame();
         }        
     }

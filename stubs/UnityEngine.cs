@@ -152,7 +152,7 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { SetString(key, value.ToString()); }
         public static void SetString(string key, string value) { Values[key] = value; Save(); }
         public static void DeleteAll() { Values.Clear(); Save(); }
-        public static void Save() { File.WriteAllLines(s_file, Values.Select(p => p.Key + "=" + p.Value)); }
+        private static void Save() { File.WriteAllLines(s_file, Values.Select(p => p.Key + "=" + p.Value)); }
     }
 
     public class Camera : Behaviour
@@ -174,12 +174,11 @@ namespace UnityEngine
     public class Texture2D : Object { public int width, height; }
     public class TextAsset : Object { public string text; }
     public class AudioClip : Object { }
-    public class AudioSource : Behaviour { public AudioClip clip; public bool loop, isPlaying; public void Play() { isPlaying = clip != null; } }
+    public class AudioSource : Behaviour { public AudioClip clip; public bool loop; public void Play() { } }
 
     public class Sprite : Object
     {
-        public Texture2D texture;
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { name = texture.name, texture = texture }; }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite { name = texture.name }; }
     }
 
     public static class Resources

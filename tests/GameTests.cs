@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using Xunit;
 
@@ -143,7 +144,12 @@ public class GameTests
     public void FallShowsGameOverWithThePriceAndAsksAnAd()
     {
         int ads = MarketingManager.GetInstance().Requests;
-        Fall();
+        Host.Run("go GameScreen");
+        Until(Character.IsDying);
+        Host.Run("wait 10");
+        Assert.Equal("anim_die_1", Character.DeadPoopySprite.sprite.name);
+        Assert.False(PopupManager.IsShowing());
+        Until(PopupManager.IsShowing);
         Assert.StartsWith("Game over / $c|10", PopupManager.GetTexts());
         Assert.Equal(ads + 1, MarketingManager.GetInstance().Requests);
         Assert.True(Character.IsDying());
@@ -174,15 +180,21 @@ public class GameTests
     public void ContinueShortOfCoinsLeadsToTheCoinScreenAndBack()
     {
         Fall();
+        float height = MainLogic.CurrentHeight;
         Host.Run("press 1");
         Assert.StartsWith("Not enough coins", PopupManager.GetTexts());
         Host.Run("press 1");
         Assert.Equal("CoinCarousel", Application.loadedLevelName);
         Host.Run("go GameScreen");
         Assert.StartsWith("Game over", PopupManager.GetTexts());
+        Assert.Equal(height, MainLogic.CurrentHeight);
+        Assert.Equal(1, MainLogic.Score);
         Host.Run("press 1");
         Host.Run("press 0");
         Assert.Equal("EndGameScreen", Application.loadedLevelName);
+        Host.Run("go GameScreen");
+        Assert.Equal(0, MainLogic.CurrentHeight);
+        Assert.Equal(0, MainLogic.Score);
     }
 
     [Fact]
@@ -294,5 +306,44 @@ public class GameTests
         Assert.True(PopupManager.IsShowing());
         MainLogic.WaitingForPayment = false;
         PopupManager.Show("NO", new object[0], new[] { "NO" }, new PopupManager.PopupCallback[] { null }, 0, PopupManager.PopupType.ThisOrNext);
+    }
+
+    [Fact]
+    public void ChallengeStartsAtItsStartingPoint()
+    {
+        Host.Run("go GameScreen 1");
+        Assert.Equal(20, MainLogic.CurrentHeight);
+        Until(() => MainLogic.StartMoving);
+        Assert.False(Character.IsDying());
+    }
+
+    [Fact]
+    public void ChallengeZeroRollsBackInsteadOfThePopup()
+    {
+        Host.Run("go GameScreen 0");
+        Until(Character.IsDying);
+        Host.Run("wait 100");
+        float height = MainLogic.CurrentHeight;
+        Host.Run("wait 5");
+        Assert.Equal(height - 5, MainLogic.CurrentHeight, 3);
+        Assert.False(PopupManager.IsShowing());
+    }
+
+    [Fact]
+    public void SkinSpeedsReadAlikeUnderACommaCulture()
+    {
+        string[] frames = new string[2];
+        foreach (string culture in new[] { "", "de-DE" })
+        {
+            CultureInfo.CurrentCulture = new CultureInfo(culture);
+            Host.Run("go GameScreen");
+            for (int i = 0; i < 60; i++)
+            {
+                Host.Frame();
+                frames[culture.Length == 0 ? 0 : 1] += Character.PoopySprite.sprite.name;
+            }
+        }
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        Assert.Equal(frames[0], frames[1]);
     }
 }
