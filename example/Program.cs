@@ -84,6 +84,7 @@ public static class Host
         foreach (Rigidbody2D body in Live<Rigidbody2D>())
         {
             List<BoxCollider2D> own = boxes.Where(b => Root(b) == body.transform).ToList();
+            List<BoxCollider2D> others = boxes.Except(own).ToList();
             if (!body.isKinematic)
             {
                 body.velocity += Physics2D.gravity * dt;
@@ -91,7 +92,7 @@ public static class Host
                 float reach = 0.01f - body.velocity.x * dt;
                 foreach (BoxCollider2D a in own.Where(b => !b.isTrigger))
                 {
-                    foreach (BoxCollider2D b in boxes.Where(b => !b.isTrigger && Root(b) != body.transform && Overlap(a, b)))
+                    foreach (BoxCollider2D b in others.Where(b => !b.isTrigger && Overlap(a, b)))
                     {
                         float lift = b.transform.position.x + b.size.x / 2 - a.transform.position.x + a.size.x / 2;
                         if (lift <= reach)
@@ -104,7 +105,7 @@ public static class Host
             }
             foreach (BoxCollider2D a in own)
             {
-                contacts.UnionWith(boxes.Where(b => Root(b) != body.transform && Overlap(a, b)).Select(b => (a, b)));
+                contacts.UnionWith(others.Where(b => Overlap(a, b)).Select(b => (a, b)));
             }
         }
         foreach ((BoxCollider2D a, BoxCollider2D b) in contacts.Except(s_contacts).ToList())
