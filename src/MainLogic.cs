@@ -157,9 +157,9 @@ public class MainLogic : MonoBehaviour
         UserManager.LastScore = (int)CurrentHeight;
         if (ChallengeData != null && ChallengeData.Index == 0)
         {
-            // Challenge index 0 pays its reward only once: after the tutorial flag is set the
+            // Challenge index 0 pays its reward only once: once the challenge is completed the
             // reward is zero.
-            UserManager.LastReward = PlayerPrefs.GetInt("PLAYED_TUTORIAL") != 0 ? 0 : ChallengeData.Reward;
+            UserManager.LastReward = ChallengeData.Completed ? 0 : ChallengeData.Reward;
         }
 
         int maxScore = PlayerPrefs.GetInt("MAX_SCORE", 0);
@@ -318,8 +318,7 @@ public class MainLogic : MonoBehaviour
         TutorialMode = false;
         OverlayManager.GetInstance().SetVisible(!TutorialMode, "PurchaseOverlay");
 
-        // Saved so the next start skips the tutorial and the tutorial challenge pays no second
-        // reward.
+        // Saved so the next start skips the tutorial.
         PlayerPrefs.SetInt("PLAYED_TUTORIAL", 1);
         AchievementManager.GetInstance().Track("TUTORIAL", 1, AchievementManager.TargetType.Overwrite);
     }

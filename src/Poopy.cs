@@ -295,7 +295,7 @@ public class Poopy : MonoBehaviour
         {
             HideMessage();
         }
-        else
+        else if (!m_bTutorialMessageShow)
         {
             MessageRenderer.enabled = false;
         }

@@ -112,7 +112,7 @@ public class GameTests
     public void TutorialTextsStopTimeUntilATapAndTheLastEndsIt()
     {
         PlayerPrefs.DeleteAll();
-        Host.Run("go GameScreen");
+        Host.Run("go GameScreen 0");
         Host.Run("wait 60");
         Host.Run("tap");
         Assert.Equal(0.55f, Character.transform.position.x, 2);
@@ -126,6 +126,8 @@ public class GameTests
         }
         Assert.Equal(1, PlayerPrefs.GetInt("PLAYED_TUTORIAL"));
         Assert.False(MainLogic.TutorialMode);
+        Until(() => Application.loadedLevelName == "EndGameScreen");
+        Assert.Equal(10, UserManager.LastReward);
     }
 
     [Fact]
@@ -251,6 +253,10 @@ public class GameTests
         Assert.Equal(0.01f, Character.Message.transform.localScale.x, 2);
         Host.Run("wait 1");
         Assert.False(Character.Message.GetComponent<MeshRenderer>().enabled);
+        Host.Run("go GameScreen 0");
+        Character.ShowMessage("Hi");
+        Host.Run("wait 100");
+        Assert.True(Character.Message.GetComponent<MeshRenderer>().enabled);
     }
 
     [Fact]
