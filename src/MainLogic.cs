@@ -47,10 +47,10 @@ public class MainLogic : MonoBehaviour
     private const float SPEED_INCREMENT = 0.01f;
     public static float IncreasingYSpeed;
 
-    private float m_nOldScore;
+    private float m_fOldScore;
     private float m_fScoreScale = SCORE_SCALE_MIN;
     private float m_fScoreInc = 0.02f;
-    private bool m_nAnimateScore;
+    private bool m_bAnimateScore;
 	
 	// Use this for initialization
 	public void Start ()
@@ -287,14 +287,14 @@ public class MainLogic : MonoBehaviour
     /// </summary>
     private void UpdateScore()
     {
-        if (Score != m_nOldScore)
+        if (Score != m_fOldScore)
         {
             ScoreText.text = ScoreTextShadow.text = string.Empty + Score;
-            m_nOldScore = Score;
-            m_nAnimateScore = true;
+            m_fOldScore = Score;
+            m_bAnimateScore = true;
         }
 
-        if (m_nAnimateScore)
+        if (m_bAnimateScore)
         {
             m_fScoreScale += m_fScoreInc;
             if (m_fScoreScale > SCORE_SCALE_MAX)
@@ -305,7 +305,7 @@ public class MainLogic : MonoBehaviour
             if (m_fScoreScale < SCORE_SCALE_MIN)
             {
                 m_fScoreInc = -m_fScoreInc;
-                m_nAnimateScore = false;
+                m_bAnimateScore = false;
             }
         }
 

@@ -45,8 +45,8 @@ public class Poopy : MonoBehaviour
     public Sprite[] MoveAnimation;
     public Sprite[] DeadAnimation;
     public Sprite[] JumpAnimation;
-    private float s_fAnimationMultiplier = 1;
-    private float s_fJumpAnimationMultiplier = 1;
+    private float m_fAnimationMultiplier = 1;
+    private float m_fJumpAnimationMultiplier = 1;
     
     public bool BodyInCollision;
     private bool m_bInvincible;
@@ -93,12 +93,12 @@ public class Poopy : MonoBehaviour
 
         if (SkinManager.HasVar("ANIMATION_SPEED"))
         {
-            s_fAnimationMultiplier = float.Parse(SkinManager.GetVar("ANIMATION_SPEED"), NumberStyles.Float, CultureInfo.InvariantCulture);
+            m_fAnimationMultiplier = float.Parse(SkinManager.GetVar("ANIMATION_SPEED"), NumberStyles.Float, CultureInfo.InvariantCulture);
         }
 
         if (SkinManager.HasVar("JUMP_ANIMATION_SPEED"))
         {
-            s_fJumpAnimationMultiplier = float.Parse(SkinManager.GetVar("JUMP_ANIMATION_SPEED"), NumberStyles.Float, CultureInfo.InvariantCulture);
+            m_fJumpAnimationMultiplier = float.Parse(SkinManager.GetVar("JUMP_ANIMATION_SPEED"), NumberStyles.Float, CultureInfo.InvariantCulture);
         }
 
         if (SkinManager.HasVar("DIE_ANIMATION_SPEED"))
@@ -171,7 +171,7 @@ public class Poopy : MonoBehaviour
     {
         if (m_bJumping)
         {
-            m_fSpriteIndex += m_fJumpAnimationSpeed * s_fJumpAnimationMultiplier;
+            m_fSpriteIndex += m_fJumpAnimationSpeed * m_fJumpAnimationMultiplier;
             if (m_fSpriteIndex < JumpAnimation.Length)
             {
                 if ((int)m_fSpriteIndex != m_nCurrentSpriteIndex)
@@ -197,7 +197,7 @@ public class Poopy : MonoBehaviour
             m_fStepIndex = 0;
         }
 
-        m_fSpriteIndex += speed * s_fAnimationMultiplier;
+        m_fSpriteIndex += speed * m_fAnimationMultiplier;
         if (m_fSpriteIndex >= MoveAnimation.Length)
         {
             m_fSpriteIndex = 0f;
