@@ -240,7 +240,7 @@ public class MainLogic : MonoBehaviour
                 return;
             }
 
-            PoopyScript.SetJumping(24);
+            PoopyScript.SetJumping(Poopy.JUMP_FORCE);
             m_nTapCounter++;
 
             if (TutorialMode)
