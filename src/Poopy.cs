@@ -103,12 +103,9 @@ public class Poopy : MonoBehaviour
 
         if (SkinManager.HasVar("DIE_ANIMATION_SPEED"))
         {
-            string dieAnimationMultiplier = SkinManager.GetVar("DIE_ANIMATION_SPEED");
             // Like the speeds above, this value is parsed with the invariant culture, so it always
             // reads a dot as the decimal point whatever the device locale.
-            m_fDieAnimationMultiplier = float.Parse(dieAnimationMultiplier,
-                NumberStyles.Float,
-                CultureInfo.InvariantCulture);
+            m_fDieAnimationMultiplier = float.Parse(SkinManager.GetVar("DIE_ANIMATION_SPEED"), NumberStyles.Float, CultureInfo.InvariantCulture);
         }
 
         if (SkinManager.HasVar("COIN_VALUE"))
