@@ -15,8 +15,8 @@ public class PoopyLogo : MonoBehaviour
     {
         // Sine and cosine are a quarter cycle apart, so width and height pulse between 0.75 and
         // 0.85 in turn, about 1.6 times a second.
-        float ballScale = 0.8f + 0.05f * Mathf.Cos(10 * Time.time);
-        float shadowScale = 0.8f + 0.05f * Mathf.Sin(10 * Time.time);
-        transform.localScale = new Vector3(ballScale, shadowScale, 1);
+        float widthScale = 0.8f + 0.05f * Mathf.Cos(10 * Time.time);
+        float heightScale = 0.8f + 0.05f * Mathf.Sin(10 * Time.time);
+        transform.localScale = new Vector3(widthScale, heightScale, 1);
     }
 }
